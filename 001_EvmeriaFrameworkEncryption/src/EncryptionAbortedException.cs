@@ -1,0 +1,11 @@
+using System;
+
+namespace Evmeria.Framework.Encryption
+{
+    public class EncryptionAbortedException: Exception
+    {
+        public EncryptionAbortedException()
+        {
+        }
+    }
+}

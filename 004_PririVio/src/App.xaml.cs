@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace PririVio
+{
+    /// <summary>
+    /// Startup comes from StartupUri in App.xaml; this class adds no behaviour.
+    /// </summary>
+    public class App : Application
+    {
+    }
+}
