@@ -5,7 +5,7 @@ namespace PririVio
     /// <summary>
     /// Startup comes from StartupUri in App.xaml; this class adds no behaviour.
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
     }
 }
