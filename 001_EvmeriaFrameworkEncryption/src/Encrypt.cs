@@ -133,9 +133,9 @@ namespace Evmeria.Framework.Encryption
             string configFilename) {
             Logging.LogEnterMethod(this, "Encrypt.File");
             try {
-                Logging.LogVariable(this, plaintextFilename, "plaintextFilename");
-                Logging.LogVariable(this, ciphertextFilename, "ciphertextFilename");
-                Logging.LogVariable(this, configFilename, "configFilename");
+                Logging.LogVariable(this, "plaintextFilename", plaintextFilename);
+                Logging.LogVariable(this, "ciphertextFilename", ciphertextFilename);
+                Logging.LogVariable(this, "configFilename", configFilename);
 
                 if (!System.IO.File.Exists(plaintextFilename)) {
                     throw new FileNotFoundException(
@@ -181,8 +181,8 @@ namespace Evmeria.Framework.Encryption
             string configFilename) {
             Logging.LogEnterMethod(this, "Encrypt.File");
             try {
-                Logging.LogVariable(this, plaintextFilename, "plaintextFilename");
-                Logging.LogVariable(this, ciphertextFilename, "ciphertextFilename");
+                Logging.LogVariable(this, "plaintextFilename", plaintextFilename);
+                Logging.LogVariable(this, "ciphertextFilename", ciphertextFilename);
 
                 if (!System.IO.File.Exists(plaintextFilename)) {
                     throw new FileNotFoundException(
@@ -285,7 +285,7 @@ namespace Evmeria.Framework.Encryption
             string xml = string.Empty;
             XmlDocument domEnc = new XmlDocument();
             try {
-                string originalConfigXml = XmlSerializer.Serialize(encConfig);
+                string originalConfigXml = XmlSerializer.Serialize(mConfig);
                 //get rid of <xml ... > tag
                 originalConfigXml = originalConfigXml.Remove(0, originalConfigXml.IndexOf("<"));
 
