@@ -323,7 +323,7 @@ namespace PririVio
                                         try
                                         {
                                             // Load type and methods
-                                            string specialProcessingDLL = AppDomain.CurrentDomain.BaseDirectory + specialHandling + ".dll";
+                                            string specialProcessingDLL = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, specialHandling + ".dll");
                                             LogWriter.Log("Special Processing DLL Path: " + specialProcessingDLL, ToString(), EventLogEntryType.Information);
                                             Assembly assembly = Assembly.LoadFile(specialProcessingDLL);
                                             foreach (Type type in assembly.GetExportedTypes())
