@@ -2,7 +2,6 @@
 // members Evmeria.Framework calls and writes each message as a line to the LogFile's file while
 // LogFile.Active is set. There is no live viewer, so Viewer is kept and does nothing.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 
@@ -44,11 +43,8 @@ namespace Raize.CodeSiteLogging
 		{
 			CodeSiteLogFile logFile = Destination.LogFile;
 			if (!logFile.Active) return;
-			lock (Destination)
-			{
-				File.AppendAllText(Path.Combine(logFile.FilePath, logFile.FileName),
-					string.Format("{0}\t{1}\t{2}\t{3}{4}", DateTime.Now, Category, msgType, msg, Environment.NewLine));
-			}
+			File.AppendAllText(Path.Combine(logFile.FilePath, logFile.FileName),
+				string.Format("{0}\t{1}\t{2}\t{3}{4}", DateTime.Now, Category, msgType, msg, Environment.NewLine));
 		}
 
 		public static void Send(string msg) { Write("Message", msg); }

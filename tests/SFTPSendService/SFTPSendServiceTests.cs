@@ -140,6 +140,7 @@ namespace PririVio.Tests.SFTPSendService
 				Assert.Contains("Filename is not in the correct format: short.csv. Processing cannot continue.", events);
 				Assert.Contains("There are no Report Events configured for this file. Processing cannot continue.", events);
 				Assert.Contains("Public Key file cannot be found. Processing cannot continue.", events);
+				Assert.Contains(events, e => e.Contains("SshAuthenticationException: Permission denied"));
 				Assert.Contains(events, e => e.StartsWith("Failed to send file: "));
 				Assert.All(queued, q => Assert.True(File.Exists(q)));
 			}
