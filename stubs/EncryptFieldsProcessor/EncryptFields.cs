@@ -1,6 +1,7 @@
 // An example special-processing DLL for the SFTP Send Service. Put EncryptFieldsProcessor.dll, its
 // Evmeria.Framework*.dll and EncryptFieldsProcessor.cfg (an Evmeria.Framework.Encryption config)
-// beside the service's exe, and name it in a rule's specialProcessing attribute.
+// in the service's base directory (the -d: folder under mono-service), and name it in a rule's
+// specialProcessing attribute.
 using System.IO;
 using Evmeria.Framework.Encryption;
 using SQLSuiteEventLib;

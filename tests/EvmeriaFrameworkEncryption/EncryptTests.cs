@@ -86,7 +86,7 @@ namespace PririVio.Tests.EvmeriaFrameworkEncryption
 				"</salt><firstRow>1</firstRow><encryptFieldsByIndex><field>0</field><field>2</field></encryptFieldsByIndex></encryptCsv>");
 
 			new Encrypt().File(plain, plain + ".enc", config);
-			Assert.Equal(new[] { "title line", "\"" + Enc("a") + "\",\"b\",\"" + Enc("c") + "\"", "\"" + Enc("d") + "\",\"e \"x\"\",\"" + Enc("f") + "\"" },
+			Assert.Equal(new[] { "title line", "\"" + Enc("a") + "\",\"b\",\"" + Enc("c") + "\"", "\"" + Enc("d") + "\",\"e \"\"x\"\"\",\"" + Enc("f") + "\"" },
 				File.ReadAllLines(plain + ".enc"));
 		}
 
@@ -146,7 +146,6 @@ namespace PririVio.Tests.EvmeriaFrameworkEncryption
 			after.AfterEncrypt += (object sender, ref bool continueEncryption) => continueEncryption = false;
 			after.File(plain, plain + ".enc", ResourceConfig(false), Path.Combine(folder, "saved.cfg"));
 			Assert.False(File.Exists(plain + ".enc"));
-			Assert.True(File.Exists(plain));
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace Evmeria.Framework.Text
 	{
 		/// <summary>
 		/// The fields of one CSV line. Quoted fields come back without their quotes, and a doubled
-		/// quote inside them is one quote.
+		/// quote inside them stays doubled, so that the fields quoted again give back the line.
 		/// </summary>
 		public static string[] Split(string line)
 		{
@@ -22,7 +22,7 @@ namespace Evmeria.Framework.Text
 					if (c != '"')
 						field.Append(c);
 					else if (i + 1 < line.Length && line[i + 1] == '"')
-						field.Append(line[++i]);
+						field.Append(c).Append(line[++i]);
 					else
 						quoted = false;
 				}
