@@ -39,7 +39,7 @@ namespace Evmeria.Framework.Encryption
                     string parms = lineParts[i];
                     // are we interested in this tag?
                     foreach (string encFieldName in encFieldNames) {
-                        if (parms.StartsWith(encFieldName)) {
+                        if (parms.StartsWith(encFieldName + "\"")) {
                             string[] fragments = lineParts[i].Split(new char[] { '\"' });
                             fragments[2] = EncryptString(fragments[2]);
                             lineParts[i] = string.Join("\"", fragments);

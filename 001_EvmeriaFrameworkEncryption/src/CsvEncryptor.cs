@@ -20,7 +20,10 @@ namespace Evmeria.Framework.Encryption
             using (TextReader txtReader = File.OpenText(plaintextFilename)) {
                 using (TextWriter txtWriter = File.CreateText(ciphertextFilename)) {
                     string ln = txtReader.ReadLine();
-                    Logging.LogInformation(this, string.Format("ReadLine; '{0}'", ln));
+                    // Fields chosen by index from row zero make the first line a data row: keep it out of the log.
+                    if (hasHeaderRow || idx > 0) {
+                        Logging.LogInformation(this, string.Format("ReadLine; '{0}'", ln));
+                    }
                     int i = 0;
                     List<int> encFields = null;
                     while (ln != null) {

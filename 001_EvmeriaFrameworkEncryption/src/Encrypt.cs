@@ -166,6 +166,12 @@ namespace Evmeria.Framework.Encryption
                     if (!System.IO.File.Exists(ciphertextFilename))
                         throw new FileNotFoundException(
                         string.Format("Ciphertext file not found [{0}]", ciphertextFilename), ciphertextFilename);
+
+                    // delete the source file if it is so marked.
+                    if (config.DeleteSourceFile &&
+                        System.IO.File.Exists(plaintextFilename)) {
+                        System.IO.File.Delete(plaintextFilename);
+                    }
                 } catch( EncryptionAbortedException ) {
                     Logging.LogWarning(this, "Encryption aborted");
                 }
@@ -328,8 +334,8 @@ namespace Evmeria.Framework.Encryption
                 // file type aqd
                 return new AqdEncryptor(encPrm as encryptAqdType);
             }
-            throw new ArgumentOutOfRangeException(
-                string.Format("Configuration error. Unknown encryptType",
+            throw new ArgumentOutOfRangeException("encPrm",
+                string.Format("Configuration error. Unknown encryptType {0}",
                 encPrm.GetType().Name));
         }
     }

@@ -142,7 +142,8 @@ namespace Evmeria.Framework.Encryption
                     foreach (KeyValuePair<string, string> kvp in mPlain2CipherMap) {
                         string plaintext = kvp.Key;
                         string ciphertext = kvp.Value;
-                        txtWriter.WriteLine(string.Format("{0},{1}", ciphertext, plaintext));
+                        // A plaintext holding a comma or quote is quoted, as in the CSV it came from.
+                        txtWriter.WriteLine(string.Format(plaintext.IndexOfAny(new char[] { ',', '"' }) < 0 ? "{0},{1}" : "{0},\"{1}\"", ciphertext, plaintext));
                     }
                     txtWriter.Close();
                 }

@@ -187,7 +187,7 @@ namespace PririVio
                                 // Get parameters from Report Events XML
                                 LogWriter.Log("Checking for Practice Code in filename (multiple host system check)...", ToString(), EventLogEntryType.Information);
                                 string praccodefilename = "";
-                                string praccodepart = Path.GetFileName(encryptionFile).Substring(74, 6); // 74 is the start position for max length practice code (15 chars)
+                                string praccodepart = Path.GetFileName(encryptionFile).PadRight(80, '_').Substring(74, 6); // 74 is the start position for max length practice code (15 chars); a shorter name is padded and reads as single host
                                 string sqlsuitefilename = "";
                                 double numTest;
                                 Boolean isItNumeric = Double.TryParse(praccodepart.Substring(2, 4), out numTest);
@@ -211,7 +211,7 @@ namespace PririVio
                                 {
                                     // Single host system
                                     LogWriter.Log("Practice Code not found in filename - assuming single host system." + praccodefilename, ToString(), EventLogEntryType.Information);
-                                    sqlsuitefilename = Path.GetFileName(encryptionFile).Substring(74, ((Path.GetFileName(encryptionFile)).Length) - 74); // 74 is the start position for max length practice code (15) + 1 separator char
+                                    sqlsuitefilename = Path.GetFileName(encryptionFile).PadRight(74).Substring(74); // 74 is the start position for max length practice code (15) + 1 separator char
                                     foundRow = reportEvents.Root.Elements("rule").Where(e => e.Attribute("reportId").Value == reportGuid).Where(f => f.Attribute("fileName").Value == sqlsuitefilename).Where(g => g.Attribute("provider").Value.StartsWith("F")).Where(h => h.Attribute("permission").Value == "2").FirstOrDefault();
                                 }
                                 if (foundRow != null)
@@ -293,13 +293,13 @@ namespace PririVio
                                                         LogWriter.Log("Attempting to delete: " + removalFilePath + @"\" + sqlsuitefilename, ToString(), EventLogEntryType.Information);
                                                         File.Delete(removalFilePath + @"\" + sqlsuitefilename);
                                                         LogWriter.Log("Original output file deleted.", ToString(), EventLogEntryType.Information);
-                                                        continue;
+                                                        break;
                                                     }
                                                     catch
                                                     {
                                                         // Allow to continue regardless
                                                         LogWriter.Log("Original output file could not be deleted - check the file is present and not in use.", ToString(), EventLogEntryType.Warning);
-                                                        continue;
+                                                        break;
                                                     }
                                                 }
                                                 else

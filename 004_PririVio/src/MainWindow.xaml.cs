@@ -136,11 +136,11 @@ namespace PririVio
                     reportGuid = reportGuid.Substring(reportGuid.Length - 36, 36);
 
                     // The query is deferred, so it is re-run against the loaded document at each
-                    // Count() and at the foreach. Matches are ordinal and case-sensitive,
-                    // including the ".pid" test. A rule missing any of the four attributes throws
-                    // during evaluation.
+                    // Count() and at the foreach. Matches are ordinal and case-sensitive, including
+                    // the ".pid" test; only the practice code is upper-cased first, as the list
+                    // holds it. A rule missing any of the four attributes throws during evaluation.
                     var query = from p in reporteventsdoc.Root.Elements("rule")
-                                where p.Attribute("practiceCode").Value == praccodelist.SelectedValue.ToString()
+                                where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
                                 where p.Attribute("reportId").Value == reportGuid
                                 where p.Attribute("preprocessor").Value == "PririVio.SFTPPreprocessor" // Select SFTP Preprocesor rules only
                                 where !p.Attribute("fileName").Value.Contains(".pid") // Ignore PID files
@@ -150,8 +150,8 @@ namespace PririVio
 
                     foreach (XElement q in query)
                     {
-                        // A copy that throws, such as one for a missing source file, is skipped
-                        // and not counted, so the final total can be below the rule count.
+                        // A copy that throws, such as one for a missing source file, is shown,
+                        // skipped and not counted, so the final total can be below the rule count.
                         try
                         {
                             String filetosend = "";
@@ -186,9 +186,9 @@ namespace PririVio
 
                             System.Threading.Thread.Sleep(500); // Wait half a second - decimal difference to alter guids if tiny thing. Arbitrary 500ms - no time reason for this, just to be safe.
                         }
-                        catch
+                        catch (Exception exc)
                         { 
-                    
+                            MessageBox.Show("File not added to the encryption queue: " + q.Attribute("fileName").Value + "\n\nDetails: \n\n" + exc.Message, "File Not Sent", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
                     }
                     // Forced to the maximum so the bar fills even when some copies failed.
@@ -295,7 +295,7 @@ namespace PririVio
                 XDocument reporteventsdoc = XDocument.Load(@reporteventsxmlpath);
 
                 var query = from p in reporteventsdoc.Root.Elements("rule")
-                            where p.Attribute("practiceCode").Value == praccode
+                            where p.Attribute("practiceCode").Value.ToUpper() == praccode
                             select p;
 
                 foreach (XElement p in query)
@@ -351,12 +351,12 @@ namespace PririVio
 
                     int querycount = 0;
 
-                    // If a matching rule lacks an attribute the filter reads, Count throws and
-                    // querycount stays 0, so the project shows as having no SFTP rules.
+                    // If a matching rule lacks an attribute the filter reads, Count throws: sending
+                    // and removal are switched off and the error is shown below.
                     try
                     {
                         var query = from p in reporteventsdoc.Root.Elements("rule")
-                                where p.Attribute("practiceCode").Value == praccodelist.SelectedValue.ToString()
+                                where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
                                 where p.Attribute("reportId").Value == reportGuid
                                 where p.Attribute("preprocessor").Value == "PririVio.SFTPPreprocessor" // Select SFTP Preprocesor rules only
                                 where !p.Attribute("fileName").Value.Contains(".pid") // Ignore PID files
@@ -367,9 +367,12 @@ namespace PririVio
                     catch
                     {
                         var query = from p in reporteventsdoc.Root.Elements("rule")
-                                    where p.Attribute("practiceCode").Value == praccodelist.SelectedValue.ToString()
+                                    where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
                                     where p.Attribute("reportId").Value == reportGuid
                                     select p;
+                        send.IsEnabled = false;
+                        removebutton.Visibility = Visibility.Hidden;
+                        throw;
                     }
                 
                     // Zero SFTP rules leaves only the removal route open; any SFTP rule hides it.
@@ -596,7 +599,7 @@ namespace PririVio
             reportGuid = reportGuid.Substring(reportGuid.Length - 36, 36);
 
             var query = from p in reporteventsdoc.Root.Elements("rule")
-                        where p.Attribute("practiceCode").Value == praccodelist.SelectedValue.ToString()
+                        where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
                         where p.Attribute("reportId").Value == reportGuid
                         select p;
             

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Evmeria.Framework.IO;
@@ -18,6 +19,20 @@ namespace PririVio.Tests.EvmeriaFramework
 			StreamHelper.StreamToFile(stream, file);
 			Assert.Equal(data, File.ReadAllBytes(file));
 			Assert.Equal(data, StreamHelper.StreamToBytes(stream));
+			Assert.Equal(data, StreamHelper.StreamToBytes(new ChunkedStream(data)));
+		}
+
+		/// <summary>
+		/// A stream whose Read, as a network or pipe stream's may, returns fewer bytes than asked for.
+		/// </summary>
+		private class ChunkedStream : MemoryStream
+		{
+			public ChunkedStream(byte[] data) : base(data) { }
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				return base.Read(buffer, offset, Math.Min(count, 256));
+			}
 		}
 
 		[Fact]

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Resources;
 using System.Security.Cryptography;
 using System.Text;
+using Evmeria.Framework.Diagnostics;
 using Evmeria.Framework.Encryption;
 using Xunit;
 
@@ -59,13 +60,15 @@ namespace PririVio.Tests.EvmeriaFrameworkEncryption
 			string map = Path.Combine(folder, "patients.map");
 			File.WriteAllLines(plain, new[] { "\"Name\",\"NHS\",\"Age\"", "\"Ann\",\"123\",\"40\"", "\"Bob\",\"456\",\"50\"", "\"Cy\",\"123\",\"60\"" });
 			string config = WriteConfig(folder, "<encryptCsv fileName=\"patients.csv\"><key>" + cKey + "</key><salt>" + cSalt +
-				"</salt><mapFilename>" + map + "</mapFilename><encryptFieldsByName><field>NHS</field></encryptFieldsByName></encryptCsv>");
+				"</salt><mapFilename>" + map + "</mapFilename><encryptFieldsByName><field>NHS</field></encryptFieldsByName></encryptCsv>" +
+				"<encryptAqd fileName=\"other.aqd\"><key>" + cKey + "</key><salt></salt><encryptFields><field>NHS</field></encryptFields></encryptAqd>");
 
 			new Encrypt().File(plain, cipher, config);
 			Assert.Equal(new[] { "\"Name\",\"NHS\",\"Age\"", "\"Ann\",\"" + Enc("123") + "\",\"40\"", "\"Bob\",\"" + Enc("456") + "\",\"50\"", "\"Cy\",\"" + Enc("123") + "\",\"60\"" },
 				File.ReadAllLines(cipher));
 			Assert.Equal(new[] { "ciphertext,plaintext", Enc("123") + ",123", Enc("456") + ",456" }, File.ReadAllLines(map));
 			Assert.Contains("<checkString>", File.ReadAllText(config));
+			Assert.Contains("fileName=\"other.aqd\"", File.ReadAllText(config));
 
 			new Encrypt().File(plain, cipher, config);
 			File.WriteAllText(config, File.ReadAllText(config).Replace(cKey, cKey.ToUpper()));
@@ -95,14 +98,14 @@ namespace PririVio.Tests.EvmeriaFrameworkEncryption
 		{
 			string folder = TestSupport.NewFolder();
 			string plain = Path.Combine(folder, "report.aqd");
-			File.WriteAllLines(plain, new[] { "<Row FieldName=\"NHS\" Value=\"123\" /><Row FieldName=\"Age\" Value=\"40\" />", "no fields" });
+			File.WriteAllLines(plain, new[] { "<Row FieldName=\"NHS\" Value=\"123\" /><Row FieldName=\"NHSCount\" Value=\"40\" />", "no fields" });
 			string config = WriteConfig(folder, "<encryptAqd fileName=\"report.aqd\"><key>" + cKey +
 				"</key><salt></salt><encryptFields><field>NHS</field></encryptFields></encryptAqd>");
 
 			new Encrypt().File(plain, plain + ".enc", config);
 			string iv = new ResourceManager("Evmeria.Framework.Encryption.Resource.ResourceEnc",
 				Assembly.Load("Evmeria.Framework.Encryption.Resource")).GetString("IV");
-			Assert.Equal(new[] { "<Row FieldName=\"NHS\" Value=\"" + Enc("123", iv) + "\" /><Row FieldName=\"Age\" Value=\"40\" />", "no fields" },
+			Assert.Equal(new[] { "<Row FieldName=\"NHS\" Value=\"" + Enc("123", iv) + "\" /><Row FieldName=\"NHSCount\" Value=\"40\" />", "no fields" },
 				File.ReadAllLines(plain + ".enc"));
 		}
 
@@ -120,8 +123,11 @@ namespace PririVio.Tests.EvmeriaFrameworkEncryption
 			string plain = Path.Combine(folder, "data.csv");
 			string config = Path.Combine(folder, "saved.cfg");
 			File.WriteAllText(plain, "x,secret\n");
+			Logging.LogWriterList.Clear();
+			Logging.LogWriterList.Add(new TextFileLogWriter(folder + "/log.log", Logging.Level.Debug));
 
 			new Encrypt().File(plain, plain + ".enc", ResourceConfig(true), config);
+			Assert.DoesNotContain("secret", File.ReadAllText(folder + "/log.log"));
 			Assert.Equal("\"x\",\"" + Enc("secret") + "\"", File.ReadAllText(plain + ".enc").Trim());
 			Assert.False(File.Exists(plain));
 			string saved = File.ReadAllText(config);

@@ -129,9 +129,11 @@ namespace PririVio.Tests.SFTPSendService
 					service.Queue("B81002", "report.csv", cReport),
 					service.Queue("A81001", "nokey.csv", cReport),
 					service.Queue("A81001", "refused.csv", cReport),
-					service.Folder + "/queue/short.csv"
+					service.Folder + "/queue/short.csv",
+					service.Folder + "/queue/" + ServiceRun.ReportGuid + "_short.csv"
 				};
 				File.WriteAllText(queued[3], cReport);
+				File.WriteAllText(queued[4], cReport);
 
 				service.Start();
 				ServiceRun.WaitFor(() => service.Events.Contains("Sleeping..."));

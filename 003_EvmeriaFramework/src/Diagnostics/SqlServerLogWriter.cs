@@ -82,7 +82,7 @@ namespace Evmeria.Framework.Diagnostics
 			string SQL = "select count(0) from INFORMATION_SCHEMA.tables where table_name = @tableName";
 			// Requires exactly one match, so a table of this name existing in two schemas counts
 			// as not found.
-			return Convert.ToInt32(ExecuteScalar(SQL, "@tableName", tableName.ToUpper())) == 1;
+			return Convert.ToInt32(ExecuteScalar(SQL, "@tableName", tableName)) == 1;
 		}
 		
 		private object ExecuteScalar(string commandText)

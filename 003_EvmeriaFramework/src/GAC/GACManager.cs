@@ -46,8 +46,11 @@ namespace Evmeria.Framework.GAC
 				{
 					Logging.LogVariable(null, "args", args);
 					// Process.Start does not wait, so the uninstalls run concurrently and may
-					// still be running when this returns. Exit codes are not checked.
-					Process.Start(gacutilPath, args);
+					// still be running when this returns. Exit codes are not checked; disposing
+					// releases the handle without waiting.
+					using (Process.Start(gacutilPath, args))
+					{
+					}
 				}
 			}
 			finally

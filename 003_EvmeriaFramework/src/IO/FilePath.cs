@@ -39,8 +39,9 @@ namespace Evmeria.Framework.IO
 			get
 			{
 				// The result has no leading dot, and only the last dot counts: "a.b.txt" gives
-				// "txt". With no dot, the whole path is returned.
+				// "txt". With no dot in the file name, the whole path is returned.
 				int dot = mFilePath.LastIndexOf(@".");
+				if (dot < mFilePath.LastIndexOf(@"\")) dot = -1;
 				return mFilePath.Substring(dot+1, mFilePath.Length-dot-1);
 			}
 		}

@@ -35,7 +35,14 @@ namespace Evmeria.Framework.IO
 			// Lengths above Int32.MaxValue make Convert.ToInt32 throw OverflowException.
 			byte[] bytes = new byte[aStream.Length];
 			aStream.Position = 0;
-			aStream.Read(bytes, 0, Convert.ToInt32(aStream.Length));
+			// Read may return fewer bytes than asked for, so reads go on until the array is full.
+			int offset = 0;
+			int bytesRead = aStream.Read(bytes, 0, Convert.ToInt32(aStream.Length));
+			while (bytesRead > 0)
+			{
+				offset += bytesRead;
+				bytesRead = aStream.Read(bytes, offset, bytes.Length - offset);
+			}
 
 			return bytes;
 		}
