@@ -13,11 +13,11 @@ namespace PririVio.Tests.ManualSupportTool
 		[Fact]
 		public void TheBuiltExe_HoldsTheWindowThatStartupUriNames()
 		{
-			// tests/bin/CONFIGURATION/net48/ beside 004_PririVio/bin/CONFIGURATION/net48/
+			// tests/bin/CONFIGURATION/net48/ beside PririVio.ManualSupportTool/bin/CONFIGURATION/net48/
 			DirectoryInfo bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
 			string root = bin.Parent.Parent.Parent.Parent.FullName;
-			string exe = Path.Combine(root, "004_PririVio", "bin", bin.Parent.Name, bin.Name, "PririVio.ManualSupportTool.exe");
-			string startupUri = XDocument.Load(Path.Combine(root, "004_PririVio", "src", "ManualSupportTool", "App.xaml")).Root.Attribute("StartupUri").Value;
+			string exe = Path.Combine(root, "PririVio.ManualSupportTool", "bin", bin.Parent.Name, bin.Name, "PririVio.ManualSupportTool.exe");
+			string startupUri = XDocument.Load(Path.Combine(root, "PririVio.ManualSupportTool", "src", "App.xaml")).Root.Attribute("StartupUri").Value;
 
 			ArrayList entries = new ArrayList();
 			using (Stream stream = Assembly.LoadFile(exe).GetManifestResourceStream("PririVio.ManualSupportTool.g.resources"))
