@@ -16,13 +16,11 @@ namespace Evmeria.Framework.Encryption
             using (TextReader txtReader = File.OpenText(plaintextFilename)) {
                 using (TextWriter txtWriter = File.CreateText(ciphertextFilename)) {
                     string ln = txtReader.ReadLine();
-                    int idx = 0;
                     while (ln != null) {
                         CallBeforeEncryptBlock();
                         txtWriter.WriteLine(EncryptLine(encPrm.EncryptFields, ln));
                         CallAfterEncryptBlock();
                         ln = txtReader.ReadLine();
-                        idx++;
                     }
                     txtReader.Close();
                     txtWriter.Close();

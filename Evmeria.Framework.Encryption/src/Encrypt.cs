@@ -11,7 +11,7 @@ namespace Evmeria.Framework.Encryption
 {
     /// <summary>
     /// <para>
-    /// The Encrypt class can EncryptString a string or a file, based on the content of a
+    /// The Encrypt class can encrypt a string or a file, based on the content of a
     /// plain-text config file.
     /// </para>
     /// </summary>
@@ -90,7 +90,7 @@ namespace Evmeria.Framework.Encryption
         /// Used to encrypt a simple string value.<br />
         /// (Uses a deterministic encryption engine.)
         /// </summary>
-        /// <param name="value">value to EncryptString</param>
+        /// <param name="value">value to encrypt</param>
         /// <univseq>100</univseq>
         public string EncryptString(
             string value,
@@ -197,7 +197,7 @@ namespace Evmeria.Framework.Encryption
 
                 if ((resourceConfig.Items == null) || resourceConfig.Items.Count == 0) {
                     throw new InvalidOperationException(
-                        string.Format("Invalid or no configuration detected in resource", new object[] { }));
+                        "Invalid or no configuration detected in resource");
                 }
 
                 mConfig = resourceConfig;
@@ -216,11 +216,11 @@ namespace Evmeria.Framework.Encryption
                 }
 
                 try {
-                encryptor.Encrypt(plaintextFilename, ciphertextFilename);
-                SaveConfig(configFilename, config);
-                if (!System.IO.File.Exists(ciphertextFilename)) {
-                    throw new FileNotFoundException(
-                        string.Format("Ciphertext file not found [{0}]", ciphertextFilename), ciphertextFilename);
+                    encryptor.Encrypt(plaintextFilename, ciphertextFilename);
+                    SaveConfig(configFilename, config);
+                    if (!System.IO.File.Exists(ciphertextFilename)) {
+                        throw new FileNotFoundException(
+                            string.Format("Ciphertext file not found [{0}]", ciphertextFilename), ciphertextFilename);
                     }
 
                     // delete the source file if it is so marked.
@@ -243,8 +243,8 @@ namespace Evmeria.Framework.Encryption
             mConfig = XmlSerializer.Deserialize(configXml, typeof(apfEncryption)) as apfEncryption;
         }
 
-        private void InitConfig(object configFilename) {
-            string configXml = XmlSerializer.Serialize(configFilename);
+        private void InitConfig(object config) {
+            string configXml = XmlSerializer.Serialize(config);
             mConfig = XmlSerializer.Deserialize(configXml, typeof(apfEncryption)) as apfEncryption;
         }
 
@@ -281,7 +281,7 @@ namespace Evmeria.Framework.Encryption
             }
             finally {
                 if (domEnc.SelectNodes("//key").Count == 0 && domEnc.SelectNodes("//salt").Count == 0) {
-            xml = XmlSerializer.Serialize(domEnc);
+                    xml = XmlSerializer.Serialize(domEnc);
                     System.IO.File.WriteAllText(configFilename, xml);
                 }
             }
@@ -307,9 +307,9 @@ namespace Evmeria.Framework.Encryption
                 }
             } finally {
                 xml = XmlSerializer.Serialize(domEnc);
-                    System.IO.File.WriteAllText(configFilename, xml);
-                }
+                System.IO.File.WriteAllText(configFilename, xml);
             }
+        }
 
         private encryptType GetConfig(string plaintextFilename) {
             foreach (encryptType entry in mConfig.Items) {

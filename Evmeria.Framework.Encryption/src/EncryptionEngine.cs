@@ -18,7 +18,7 @@ namespace Evmeria.Framework.Encryption
         private string encSalt = "";
 
         private const int cMinLength = 1;
-        private const int cMinLengthToEncrypt = 32;
+        private const int cKeyLength = 32;
 
         // EncryptionRoutine format value
         private string sFormat = "X";
@@ -26,20 +26,20 @@ namespace Evmeria.Framework.Encryption
         private System.Text.Encoding mEncoding;
         private ICryptoTransform mEncryptor;
 
-        public EncryptionEngine(string key, string cIV, string format)
+        public EncryptionEngine(string key, string iv, string format)
         {
             encKey = key;
-            encSalt = cIV;
-            if( cIV == string.Empty) {
+            encSalt = iv;
+            if( iv == string.Empty) {
                 Assembly asm = Assembly.Load("Evmeria.Framework.Encryption.Resource");
                 ResourceManager mgr = new ResourceManager("Evmeria.Framework.Encryption.Resource.ResourceEnc", asm);
-                cIV = mgr.GetString("IV");
+                iv = mgr.GetString("IV");
             }
             sFormat = format;
-            if (cIV == string.Empty ) {
+            if (iv == string.Empty ) {
                 throw new ArgumentException("Required resource assembly not found or incorrect value provided","Initialization Vector");
             }
-            if( key.Length != cMinLengthToEncrypt ) {
+            if( key.Length != cKeyLength ) {
                 throw new ArgumentException("Invalid key length", "key");
             }
             
@@ -48,14 +48,14 @@ namespace Evmeria.Framework.Encryption
             mEncoding = new ASCIIEncoding();
             mAES = new RijndaelManaged();
 
-            mAES.IV = mEncoding.GetBytes(cIV);
+            mAES.IV = mEncoding.GetBytes(iv);
             mAES.Key = mEncoding.GetBytes(key);
             
             mEncryptor = mAES.CreateEncryptor(mAES.Key, mAES.IV);
         }
 
         public string Encrypt(string value) {
-            if (value.Length < 1) {
+            if (value.Length < cMinLength) {
                 return string.Empty;
             }
 

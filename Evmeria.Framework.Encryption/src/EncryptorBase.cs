@@ -47,7 +47,7 @@ namespace Evmeria.Framework.Encryption
                     SaveMap();
                 }
             } catch( EncryptionAbortedException ea ) {
-                // If a file has been noisomely written, remove it
+                // If a file has been partly written, remove it
                 if( File.Exists( ciphertextFilename ) ) {
                     File.Delete( ciphertextFilename );
                 }
