@@ -20,7 +20,7 @@ namespace Evmeria.Framework.Diagnostics
 		public override void LogException(object sender, Exception ex)
 		{
 			EventLog.WriteEntry(mCategory, ex.ToString(), EventLogEntryType.Error);
-	}
+		}
 
 		public override void LogFailureAudit(object sender, string msg)
 		{

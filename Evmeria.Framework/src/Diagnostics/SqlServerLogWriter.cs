@@ -199,7 +199,7 @@ namespace Evmeria.Framework.Diagnostics
 		public override void LogEnterMethod(object sender, string msg)
 		{
 			WriteToLog(Logging.LoggingMsgType.EnterMethod, msg);
-	}
+		}
 
 		public override void LogExitMethod(object sender, string msg)
 		{

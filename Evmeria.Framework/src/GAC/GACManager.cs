@@ -12,12 +12,12 @@ namespace Evmeria.Framework.GAC
 	{
 		public static List<string> GetGacutilUninstallArgs(string assemblyNameStartsWith, Version beforeVersion)
 		{
-			IAssemblyEnum larEnum = AssemblyCache.CreateGACEnum();
+			IAssemblyEnum assemblyEnum = AssemblyCache.CreateGACEnum();
 
 			IAssemblyName name;
 			List<string> args = new List<string>();
 			// A non-zero return ends the enumeration.
-			while (AssemblyCache.GetNextAssembly(larEnum, out name) == 0)
+			while (AssemblyCache.GetNextAssembly(assemblyEnum, out name) == 0)
 			{
 				if (AssemblyCache.GetName(name).StartsWith(assemblyNameStartsWith) && AssemblyCache.GetVersion(name) < beforeVersion)
 				{
@@ -35,7 +35,7 @@ namespace Evmeria.Framework.GAC
 			// The exit call sits in finally, so enter/exit stay paired even when gacutil is
 			// missing or a start fails.
 			Logging.LogEnterMethod(null, "GACManager.Uninstall");
-																											   
+
 			try
 			{
 				if (!File.Exists(gacutilPath)) throw new FileNotFoundException("gacutil.exe not found");
@@ -75,7 +75,7 @@ namespace Evmeria.Framework.GAC
 		#region Copied from GACUtil.csproj
 
 		/// <summary>
-		// Returns command line arguments for gacutil.exe to uninstall this assembly
+		/// Returns command line arguments for gacutil.exe to uninstall this assembly
 		/// </summary>
 		/// <returns></returns>
 		private static string GetUninstallArgs(AssemblyName name)
