@@ -541,8 +541,8 @@ namespace PririVio
                                             {
                                                 sqlsuitefilename = sqlsuitefilename.Substring(0,75) + Path.GetExtension(encryptionFile);
                                             }
-                                            string version = compressUsed + "|" + practiceCode + "|" + sqlsuitefilename + suffix + "|";
-                                            int remainingChars = 115 - version.Length;
+                                            string header = compressUsed + "|" + practiceCode + "|" + sqlsuitefilename + suffix + "|";
+                                            int remainingChars = 115 - header.Length;
                                             var chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz_-";
                                             byte[] randomBytes = new byte[remainingChars];
                                             using (var rng = new RNGCryptoServiceProvider())
@@ -552,13 +552,13 @@ namespace PririVio
                                             var secret = new string(randomBytes.Select(b => chars[b % chars.Length]).ToArray());
                                             Guid guid = Guid.NewGuid();
                                             var generatedFilename = guid.ToString();
-                                            string version2 = version + secret;
+                                            string encryptionPassword = header + secret;
 
                                             // Encrypt password with public key
                                             var cspParameters = new CspParameters { ProviderType = 1 };
                                             var rsa = new RSACryptoServiceProvider(cspParameters);
                                             rsa.ImportCspBlob(Convert.FromBase64String(File.ReadAllText(publicKeyPath + @"\" + publicKeyFilename)));
-                                            var dataToEncrypt = Encoding.UTF8.GetBytes(version2);
+                                            var dataToEncrypt = Encoding.UTF8.GetBytes(encryptionPassword);
                                             var encryptedData = rsa.Encrypt(dataToEncrypt, false); // works
 
                                             // Encrypt file
@@ -570,9 +570,9 @@ namespace PririVio
                                             aes.BlockSize = aes.LegalBlockSizes[0].MaxSize;
                                             aes.KeySize = aes.LegalKeySizes[0].MaxSize;
                                             // NB: Rfc2898DeriveBytes initialization and subsequent calls to   
-                                            // GetBytes must be eactly the same, including order, on both the   
+                                            // GetBytes must be exactly the same, including order, on both the   
                                             // encryption and decryption sides.
-                                            Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(version2, saltBytes, saltIterations);
+                                            Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(encryptionPassword, saltBytes, saltIterations);
                                             aes.Key = key.GetBytes(aes.KeySize / 8);
                                             aes.IV = key.GetBytes(aes.BlockSize / 8);
                                             aes.Mode = CipherMode.CBC;
