@@ -42,7 +42,7 @@ namespace PririVio
             if (File.Exists(@apollosftptoolpath + @"\SFTPPreprocessorSettings.ini"))
             {
                 System.IO.StreamReader stream = new System.IO.StreamReader(@apollosftptoolpath + @"\SFTPPreprocessorSettings.ini");
-                sftpSettingsContent = stream.ReadToEnd().ToString();
+                sftpSettingsContent = stream.ReadToEnd();
                 stream.Close();
             }
 
@@ -142,7 +142,7 @@ namespace PririVio
                     var query = from p in reporteventsdoc.Root.Elements("rule")
                                 where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
                                 where p.Attribute("reportId").Value == reportGuid
-                                where p.Attribute("preprocessor").Value == "PririVio.SFTPPreprocessor" // Select SFTP Preprocesor rules only
+                                where p.Attribute("preprocessor").Value == "PririVio.SFTPPreprocessor" // Select SFTP Preprocessor rules only
                                 where !p.Attribute("fileName").Value.Contains(".pid") // Ignore PID files
                                 select p;
 
@@ -157,7 +157,7 @@ namespace PririVio
                             String filetosend = "";
                             try // File name can't be blank check.
                             {
-                                filetosend = q.Attribute("fileName").Value.ToString();
+                                filetosend = q.Attribute("fileName").Value;
                             }
                             catch
                             {
@@ -227,7 +227,7 @@ namespace PririVio
                 var query = from p in reporteventsdoc.Root.Elements("rule")
                             select p;
 
-                List<string> placecodes = new List<string>();
+                List<string> praccodes = new List<string>();
 
                 foreach (XElement p in query)
                 {
@@ -235,9 +235,9 @@ namespace PririVio
                     {
                         // A rule without practiceCode throws here; loading stops with the list
                         // empty and refresh still enabled.
-                        if (placecodes.Contains(p.Attribute("practiceCode").Value.ToString().ToUpper()) == false)
+                        if (praccodes.Contains(p.Attribute("practiceCode").Value.ToUpper()) == false)
                         {
-                            placecodes.Add(p.Attribute("practiceCode").Value.ToString().ToUpper());
+                            praccodes.Add(p.Attribute("practiceCode").Value.ToUpper());
                         }
                     }
                     catch
@@ -248,11 +248,11 @@ namespace PririVio
                 }
 
                 // Ordinal sort keeps the order independent of the machine culture.
-                var sortedlist = placecodes.OrderBy(f => f, StringComparer.Ordinal);
+                var sortedlist = praccodes.OrderBy(f => f, StringComparer.Ordinal);
 
-                foreach (string placecode in sortedlist)
+                foreach (string praccode in sortedlist)
                 {
-                    praccodelist.Items.Add(placecode);
+                    praccodelist.Items.Add(praccode);
                 }
 
                 // Index 0 is always the placeholder; the selection and search handlers treat it as
@@ -305,9 +305,9 @@ namespace PririVio
                         // Entries are keyed on the whole string, so several rules for one report
                         // appear once. The reportId must stay last, because other handlers cut the
                         // GUID from the final 36 characters.
-                        if (projectlist.Items.Contains(p.Attribute("project").Value.ToString() + " - " + p.Attribute("reportName").Value.ToString() + " - " + p.Attribute("reportId").Value.ToString()) == false)
+                        if (projectlist.Items.Contains(p.Attribute("project").Value + " - " + p.Attribute("reportName").Value + " - " + p.Attribute("reportId").Value) == false)
                         {
-                            projectlist.Items.Add(p.Attribute("project").Value.ToString() + " - " + p.Attribute("reportName").Value.ToString() + " - " + p.Attribute("reportId").Value.ToString());
+                            projectlist.Items.Add(p.Attribute("project").Value + " - " + p.Attribute("reportName").Value + " - " + p.Attribute("reportId").Value);
                         }
                     }
                     catch
@@ -358,7 +358,7 @@ namespace PririVio
                         var query = from p in reporteventsdoc.Root.Elements("rule")
                                 where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
                                 where p.Attribute("reportId").Value == reportGuid
-                                where p.Attribute("preprocessor").Value == "PririVio.SFTPPreprocessor" // Select SFTP Preprocesor rules only
+                                where p.Attribute("preprocessor").Value == "PririVio.SFTPPreprocessor" // Select SFTP Preprocessor rules only
                                 where !p.Attribute("fileName").Value.Contains(".pid") // Ignore PID files
                                 select p;
 
@@ -366,10 +366,6 @@ namespace PririVio
                     }
                     catch
                     {
-                        var query = from p in reporteventsdoc.Root.Elements("rule")
-                                    where p.Attribute("practiceCode").Value.ToUpper() == praccodelist.SelectedValue.ToString()
-                                    where p.Attribute("reportId").Value == reportGuid
-                                    select p;
                         send.IsEnabled = false;
                         removebutton.Visibility = Visibility.Hidden;
                         throw;
@@ -449,7 +445,7 @@ namespace PririVio
                 string hostscontent = "";
 
                 System.IO.StreamReader streamhosts = new System.IO.StreamReader(@"C:\Windows\System32\drivers\etc\hosts");
-                hostscontent = streamhosts.ReadToEnd().ToString();
+                hostscontent = streamhosts.ReadToEnd();
                 streamhosts.Close();
 
                 // Any hosts content containing APOLLOSVR, in any case, counts as a VES
@@ -464,7 +460,7 @@ namespace PririVio
             {
                 // A hosts read failure is reported and treated as non-VES, so the manual dialog
                 // still opens.
-                MessageBox.Show(exc.Message.ToString(), "Read Hosts File", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(exc.Message, "Read Hosts File", MessageBoxButton.OK, MessageBoxImage.Warning);
                 // We don't mind about an error with this but the steps should be run through all the same (although it will prompt for the output directory 99% of the time if there's an error here).
             }
 
