@@ -97,8 +97,7 @@ namespace Evmeria.Framework.Encryption
             string key,
             string iv,
             string format) {
-   
-           var encEngine = new EncryptionEngine(key, iv, format);
+            var encEngine = new EncryptionEngine(key, iv, format);
 
             return encEngine.Encrypt(value);
         }
@@ -118,7 +117,7 @@ namespace Evmeria.Framework.Encryption
         /// <param name="ciphertextFilename">The file to receive the encrypted data. The path
         /// must be valid, and the file must be writeable, because the File.Create function is
         /// used.</param>
-        /// <param name="configFilename">The Enctryption configuration file (which contains the
+        /// <param name="configFilename">The Encryption configuration file (which contains the
         /// enKey, enSalt, Format, FirstRow, and Columns items).</param>
         /// <example>
         /// <code>
